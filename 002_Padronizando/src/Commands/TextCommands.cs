@@ -1,0 +1,68 @@
+using Autodesk.AutoCAD.ApplicationServices;
+using Autodesk.AutoCAD.EditorInput;
+using Autodesk.AutoCAD.Geometry;
+using Autodesk.AutoCAD.Runtime;
+using Padronizando.Core;
+using Padronizando.Dialogs;
+using Padronizando.Helpers;
+using Padronizando.License;
+
+namespace Padronizando.Commands;
+
+/// <summary>
+/// Comando para inserir texto (replica InserirTexto do Macros.cs)
+/// </summary>
+public class TextCommands
+{
+    /// <summary>
+    /// INSERIRTEXTO - Insere texto com altura e rotacao definidas
+    /// </summary>
+    [CommandMethod("PADRONIZANDO", "INSERIRTEXTO", CommandFlags.Modal)]
+    public void InserirTexto()
+    {
+        // Runs before any prompt, so an unlicensed or uninitialised session stops before layers or
+        // system variables are touched.
+        LicenseGuard.EnsureLicensed();
+        GlobalState.EnsureInitialized("INSERIR TEXTO");
+        MessageHelper.Prompt("INSERIR TEXTO");
+
+        var doc = Application.DocumentManager.MdiActiveDocument;
+        var db = doc.Database;
+
+        using var undoScope = new UndoScope("InserirTexto");
+        using var sysVars = new SystemVarScope(
+            "CMDECHO", 0,
+            "ANGBASE", 0.0);
+
+        var textoValor = FormatHelper.ToDouble(GlobalState.HText, 2);
+
+        using (var tr = db.TransactionManager.StartTransaction())
+        {
+            // Layer creation is committed before the queued DTEXT runs, so the text lands on
+            // TP_TEXTO.
+            LayerHelper.CreateLayer(tr, db, "TP_TEXTO", 1, "Continuous");
+            LayerHelper.SetCurrentLayer(db, "TP_TEXTO");
+            tr.Commit();
+        }
+
+        // Formatted invariantly because a comma decimal separator would split the number into two
+        // Lisp tokens.
+        var heightStr = FormatHelper.FormatInvariant(textoValor);
+
+        // Estilo de texto com fonte TT: usar DTEXT padrão do AutoCAD
+        // Depois do ponto: ângulo e texto no prompt nativo
+        var cmd = "(progn " +
+        "(if (tblobjname \"STYLE\" \"Swis721LtBt\") " +
+        "  (setvar \"TEXTSTYLE\" \"Swis721LtBt\")) " +
+        "(setq ptIns_pad (getPoint \"\\nPonto de inserção: \")) " +
+        "(setq ang_pad (getAngle \"\\nAngulo de rotação: \" ptIns_pad)) " +
+        "(if (not ang_pad) (setq ang_pad 0)) " +
+        "(prompt \"\\nTexto: \") " +
+        $"(vl-cmdf \"_.DTEXT\" ptIns_pad {heightStr} (/ (* ang_pad 180) pi)) " +
+        "(princ)) ";
+
+        // DTEXT is queued and only runs after this method returns, so the undo and system-variable
+        // scopes above have already been restored when the user picks the point.
+        doc.SendStringToExecute(cmd, true, false, false);
+    }
+}
