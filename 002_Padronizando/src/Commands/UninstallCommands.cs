@@ -158,10 +158,14 @@ public class UninstallCommands
             using var key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(regPath);
             if (key == null) return;
 
-            // Nothing is changed here; the method returns once CurVer is read or found missing.
+            // CurVer names the current profile; its Applications key holds the demand-load entry
+            // that loads the plug-in at start-up.
             string? curVer = key.GetValue("CurVer")?.ToString();
             if (string.IsNullOrEmpty(curVer))
                 return;
+
+            using var apps = key.OpenSubKey(curVer + @"\Applications", true);
+            apps?.DeleteSubKeyTree("PADRONIZANDO", false);
         }
         catch
         {

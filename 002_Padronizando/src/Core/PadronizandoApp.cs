@@ -156,7 +156,7 @@ namespace Padronizando.Core
                 else
                 {
                     // An indeterminate check still falls through to a load attempt.
-                    GravarEstadoDoMenu(state == MenuGroupState.Absent ? "OK-carregado-agora" : "INDETERMINADO (COM indisponivel)");
+                    GravarEstadoDoMenu(state == MenuGroupState.NotLoaded ? "OK-carregado-agora" : "INDETERMINADO (COM indisponivel)");
                 }
                 doc.SendStringToExecute(MenuHelper.BuildLoadLisp(_cuixPath), true, false, false);
             }

@@ -32,8 +32,8 @@ namespace Padronizando.Dialogs {
             }
 
             GlobalState.KmlLineWidth = txtLineWidth.Text;
-            // The zone is only exposed through Fuso for the caller. Unlike the line width, it is
-            // not written back to GlobalState.
+            // The zone is kept in GlobalState like the line width, so the next export offers it.
+            GlobalState.Fuso = fuso;
             Fuso = fuso;
             DialogResult = true;
             Close();
