@@ -91,7 +91,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public class Line : Curve
     {
-        public Line(Point3d pointer1, Point3d pointer2) { StartPoint = pointer1; EndPoint = pointer2; }
+        public Line(Point3d startPoint, Point3d endPoint) { StartPoint = startPoint; EndPoint = endPoint; }
         public Point3d StartPoint { get; set; }
         public Point3d EndPoint { get; set; }
         public override double StartParam => 0;
