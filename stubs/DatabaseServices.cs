@@ -183,7 +183,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             _bulges.Insert(index, bulge);
         }
 
-        public Point2d GetPoint2dAt(int index) => _points[index];
         public Point3d GetPoint3dAt(int index) => new Point3d(_points[index].X, _points[index].Y, Elevation);
         public double GetBulgeAt(int index) => _bulges[index];
         internal override IEnumerable<Point3d> SamplePoints => Enumerable.Range(0, _points.Count).Select(GetPoint3dAt);
