@@ -32,12 +32,12 @@ public class LegendCommands
         var hTextval = FormatHelper.ToDouble(GlobalState.HText, 2.0);
 
         ObjectId? polyId = null;
-        // This loop only ends once an entity id is returned; there is no way out for a cancelled
-        // pick.
+        // The prompt repeats while the pick is not a polyline; a cancelled pick ends the command.
         while (polyId == null)
         {
             polyId = SelectionHelper.PromptSelectEntity(
                 "\nSelecione o polígono que delimita a área: ", "LWPOLYLINE");
+            if (polyId == null && SelectionHelper.LastEntityStatus != PromptStatus.OK) return;
         }
 
         // Get layers crossing the polygon

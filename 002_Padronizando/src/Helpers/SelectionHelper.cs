@@ -12,6 +12,9 @@ public static class SelectionHelper
 {
     private static Editor Ed => Application.DocumentManager.MdiActiveDocument.Editor;
 
+    /// <summary>The status of the last PromptSelectEntity: OK also when the pick was of another type.</summary>
+    public static PromptStatus LastEntityStatus { get; private set; }
+
     /// <summary>
     /// The picked entity, or null when its DXF name is not among those given; with no names, any
     /// entity is taken.
@@ -19,6 +22,7 @@ public static class SelectionHelper
     public static ObjectId? PromptSelectEntity(string message, params string[] dxfNames)
     {
         var result = Ed.GetEntity(new PromptEntityOptions(message));
+        LastEntityStatus = result.Status;
         if (result.Status != PromptStatus.OK) return null;
         if (dxfNames.Length > 0 && !dxfNames.Contains(result.ObjectId.ObjectClass.DxfName, StringComparer.OrdinalIgnoreCase))
             return null;
