@@ -133,6 +133,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public double RadiusRatio { get; set; } = 1;
         public override double StartParam => 0;
         public override double EndParam => 2 * Math.PI;
+        public bool Closed => EndParam - StartParam >= 2 * Math.PI;
 
         public override Point3d GetPointAtParameter(double value) => new Point3d(
             Center.X + MajorRadius * Math.Cos(value), Center.Y + MajorRadius * RadiusRatio * Math.Sin(value), Center.Z);

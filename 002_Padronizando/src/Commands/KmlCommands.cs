@@ -114,11 +114,18 @@ public class KmlCommands
                 var name = $"Círculo - {layerName}";
                 placemarks.Add(BuildPolygonPlacemark(name, coords, kmlColor, lineWidth, fuso));
             }
-            else if (ent is Ellipse ellipse)
+            else if (ent is Ellipse ellipse && ellipse.Closed)
             {
                 var coords = GenerateEllipsePoints(ellipse, 36);
                 var name = $"Elipse - {layerName}";
                 placemarks.Add(BuildPolygonPlacemark(name, coords, kmlColor, lineWidth, fuso));
+            }
+            else if (ent is Ellipse ellipticalArc)
+            {
+                // A partial elliptical arc runs from its start to its end parameter as an open line.
+                var coords = GeometryHelper.TessellateCurveByParam(ellipticalArc, 36);
+                var name = $"Arco de elipse - {layerName}";
+                placemarks.Add(BuildLineStringPlacemark(name, coords, kmlColor, lineWidth, fuso));
             }
             else if (ent is Arc arc)
             {
