@@ -83,8 +83,9 @@ public class ViewportCommands
         var doc = Application.DocumentManager.MdiActiveDocument;
 
         // The first loop repeats until the user selects at least one viewport; only the first
-        // entity of the set is used.
-        var cmd = "(progn (setvar \"CMDECHO\" 0) (setvar \"TILEMODE\" 0) " +
+        // entity of the set is used. With several viewports that one is made active, so CHSPACE
+        // moves the outline through it; CMDECHO is put back at the end.
+        var cmd = "(progn (setq cmde_pad (getvar \"CMDECHO\")) (setvar \"CMDECHO\" 0) (setvar \"TILEMODE\" 0) " +
         "(vl-cmdf \"_.PSPACE\") " +
         "(setq sel_pad nil) " +
         "(while (not sel_pad) " +
@@ -104,9 +105,11 @@ public class ViewportCommands
         "(vl-cmdf \"_.change\" (entlast) \"\" \"_P\" \"_LA\" lay_pad \"\") " +
         "(setq sView_pad (ssget \"_W\" (getvar \"EXTMAX\") (getvar \"EXTMIN\") '((0 . \"VIEWPORT\")))) " +
         "(if (> (sslength sView_pad) 1) " +
-        "  (vl-cmdf \"_.chspace\" (entlast) \"\" \"\") " +
+        "  (progn (vl-cmdf \"_.MSPACE\") (setvar \"CVPORT\" (cdr (assoc 69 pView_pad))) (vl-cmdf \"_.PSPACE\") " +
+        "    (vl-cmdf \"_.chspace\" (entlast) \"\" \"\")) " +
         "  (vl-cmdf \"_.chspace\" (entlast) \"\")) " +
         "(vl-cmdf \"_.PSPACE\") " +
+        "(setvar \"CMDECHO\" cmde_pad) " +
         "(princ)) ";
 
         doc.SendStringToExecute(cmd, true, false, false);
