@@ -41,6 +41,9 @@ public class LayerPaletteCommands
 
         // Use vlisp to insert with XData preservation
         var cmd = $"(progn " +
+            "(setq vars_pal (mapcar 'getvar '(\"CMDECHO\" \"INSUNITS\" \"OSMODE\" \"ANGBASE\"))) " +
+            "(mapcar 'setvar '(\"CMDECHO\" \"INSUNITS\" \"OSMODE\" \"ANGBASE\") '(0 6 0 0.0)) " +
+            "(vl-cmdf \"_.UNDO\" \"_BEGIN\") " +
             "(setq eLast_pal (entlast)) " +
             $"(vl-cmdf \"_.-insert\" \"{filePath}\" pause {fator} \"\" \"\") " +
             "(vl-cmdf \"_.explode\" (entlast)) " +
@@ -58,10 +61,12 @@ public class LayerPaletteCommands
             "    (setq dxf_pal (subst newXd_pal (assoc -3 prop_pal) prop_pal)) " +
             "    (entmod dxf_pal) " +
             "  )))" +
+            " (vl-cmdf \"_.UNDO\" \"_END\") (mapcar 'setvar '(\"CMDECHO\" \"INSUNITS\" \"OSMODE\" \"ANGBASE\") vars_pal)" +
             " (princ)) ";
 
-        // The LISP runs after this method returns, so the undo and system-variable scopes above
-        // have already ended when it executes.
+        // The LISP runs after this method returns, when the undo and system-variable scopes above
+        // have already ended, so it sets the same variables and undo group again around the insert
+        // and puts the user's values back at its end.
         doc.SendStringToExecute(cmd, true, false, false);
     }
 

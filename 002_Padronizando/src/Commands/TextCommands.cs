@@ -52,6 +52,8 @@ public class TextCommands
         // Estilo de texto com fonte TT: usar DTEXT padrão do AutoCAD
         // Depois do ponto: ângulo e texto no prompt nativo
         var cmd = "(progn " +
+        "(setq vars_pad (mapcar 'getvar '(\"CMDECHO\" \"ANGBASE\"))) " +
+        "(mapcar 'setvar '(\"CMDECHO\" \"ANGBASE\") '(0 0.0)) " +
         "(if (tblobjname \"STYLE\" \"Swis721LtBt\") " +
         "  (setvar \"TEXTSTYLE\" \"Swis721LtBt\")) " +
         "(setq ptIns_pad (getPoint \"\\nPonto de inserção: \")) " +
@@ -59,10 +61,12 @@ public class TextCommands
         "(if (not ang_pad) (setq ang_pad 0)) " +
         "(prompt \"\\nTexto: \") " +
         $"(vl-cmdf \"_.DTEXT\" ptIns_pad {heightStr} (/ (* ang_pad 180) pi)) " +
+        "(mapcar 'setvar '(\"CMDECHO\" \"ANGBASE\") vars_pad) " +
         "(princ)) ";
 
-        // DTEXT is queued and only runs after this method returns, so the undo and system-variable
-        // scopes above have already been restored when the user picks the point.
+        // DTEXT is queued and only runs after this method returns, when the scopes above have
+        // already been restored, so the LISP sets CMDECHO and ANGBASE again for the point, the
+        // angle and the DTEXT arguments, and puts them back while DTEXT waits for the text.
         doc.SendStringToExecute(cmd, true, false, false);
     }
 }

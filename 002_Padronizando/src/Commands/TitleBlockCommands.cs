@@ -65,6 +65,7 @@ public class TitleBlockCommands
 
         // Inserir carimbo e logo
         var cmd = "(progn " +
+        "(setq vars_pad (mapcar 'getvar '(\"INSUNITS\" \"OSMODE\" \"ANGBASE\"))) " +
         "(setvar \"ATTREQ\" 0) " +
         "(setvar \"INSUNITS\" 6) " +
         "(setvar \"OSMODE\" 1) " +
@@ -86,9 +87,10 @@ public class TitleBlockCommands
             $"(vl-cmdf \"_.-insert\" \"{logoNorm}\" ptLogo_pad \"\" \"\" \"\") ";
         }
 
-        // ATTREQ and CMDECHO are turned back on at the end of the Lisp because this command uses
-        // no restoring scope.
+        // ATTREQ and CMDECHO are turned back on, and INSUNITS, OSMODE and ANGBASE put back, at the
+        // end of the Lisp because this command uses no restoring scope.
         cmd += "(setvar \"ATTREQ\" 1) " +
+               "(mapcar 'setvar '(\"INSUNITS\" \"OSMODE\" \"ANGBASE\") vars_pad) " +
                "(setvar \"CMDECHO\" 1) " +
                "(princ)) ";
 
