@@ -123,8 +123,9 @@ public class UninstallCommands
             dynamic files = prefs.Files;
             string current = files.SupportPath;
 
-            // Remove our path from the list
-            current = current.Replace(ourPath, "");
+            // Remove our path from the list: whole entries only, each compared without its trailing
+            // separators
+            current = string.Join(";", current.Split(';').Where(entry => entry.TrimEnd('\\', '/') != ourPath));
             current = current.Replace(";;", ";");
             current = current.Trim(';');
 
