@@ -40,7 +40,7 @@ namespace Padronizando.Commands
                     var ent = tr.GetObject(selected.Value, OpenMode.ForRead) as Entity;
                     string layer = "TOP_AREA";
                     string textStyle = "Standard";
-                    double txtHeight = FormatHelper.ToDouble(GlobalState.HText, 2.0);
+                    double textHeight = FormatHelper.ToDouble(GlobalState.HText, 2.0);
 
                     if (ent is Polyline pline)
                     {
@@ -70,7 +70,7 @@ namespace Padronizando.Commands
                     // values are shown in drawing units with an m suffix and no scale conversion.
                     EntityHelper.CreateMtext(tr, db, pt.Value,
                         $"ÁREA: {areaStr}m²\\PPERÍMETRO: {perimStr}m",
-                        txtHeight, 0, layer, textStyle);
+                        textHeight, 0, layer, textStyle);
 
                     tr.Commit();
                 }

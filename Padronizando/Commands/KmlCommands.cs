@@ -267,14 +267,14 @@ public class KmlCommands
         var points = new List<Point3d>();
         double angleStep = 2.0 * Math.PI / numPoints;
 
-        double start = 0.0;
+        double angle = 0.0;
         for (int i = 0; i < numPoints; i++)
         {
             try
             {
                 // Sampling at equal angles gives 36 points 10 degrees apart (2π/36); the angle is
                 // mapped to a parameter first because ellipse parameters are not polar angles.
-                double param = ellipse.GetParameterAtAngle(start);
+                double param = ellipse.GetParameterAtAngle(angle);
                 var pt = ellipse.GetPointAtParameter(param);
                 points.Add(pt);
             }
@@ -282,10 +282,10 @@ public class KmlCommands
             {
                 // If the parameter lookup throws, a point on a circle of the major radius stands
                 // in, so the ring keeps its point count.
-                var pt = GeometryHelper.Polar(ellipse.Center, start, ellipse.MajorRadius);
+                var pt = GeometryHelper.Polar(ellipse.Center, angle, ellipse.MajorRadius);
                 points.Add(pt);
             }
-            start += angleStep;
+            angle += angleStep;
         }
 
         if (points.Count > 0)

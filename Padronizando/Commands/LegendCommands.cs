@@ -29,7 +29,7 @@ public class LegendCommands
         using var scope = new SystemVarScope(
             "OSMODE", 0, "CMDECHO", 0, "ANGBASE", 0.0);
 
-        var hTextval = FormatHelper.ToDouble(GlobalState.HText, 2.0);
+        var textHeight = FormatHelper.ToDouble(GlobalState.HText, 2.0);
 
         ObjectId? polyId = null;
         // The prompt repeats while the pick is not a polyline; a cancelled pick ends the command.
@@ -117,7 +117,7 @@ public class LegendCommands
         using (var tr3 = db.TransactionManager.StartTransaction())
         {
             EntityHelper.CreateDtext(tr3, db, pt, "LEGENDA", 0, 0,
-                hTextval * 1.5, 0, "TP_INFORMAÇÃO", "Romans");
+                textHeight * 1.5, 0, "TP_INFORMAÇÃO", "Romans");
             tr3.Commit();
         }
 
@@ -126,14 +126,14 @@ public class LegendCommands
         pt = GeometryHelper.Polar(pt, GeometryHelper.DegToRad(270),
             2.7 * GlobalState.FatorEscala);
 
-        var ptStr = FormatHelper.FormatInvariant(pt.X);
+        var ptStrX = FormatHelper.FormatInvariant(pt.X);
         var ptStrY = FormatHelper.FormatInvariant(pt.Y);
         var spaceStr = FormatHelper.FormatInvariant(5.62 * GlobalState.FatorEscala);
 
         // Insert legends via AutoLISP
         doc.SendStringToExecute(
             $"(progn (setq osm_lg (getvar \"OSMODE\")) (setvar \"OSMODE\" 0) " +
-            $"(setq ptLg (list {ptStr} {ptStrY} 0.0)) " +
+            $"(setq ptLg (list {ptStrX} {ptStrY} 0.0)) " +
             $"(setq spLg {spaceStr}) " +
             "(setq a270 (angtof \"270\")) (princ)) ",
             true, false, false);

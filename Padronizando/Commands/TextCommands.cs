@@ -34,7 +34,7 @@ public class TextCommands
             "CMDECHO", 0,
             "ANGBASE", 0.0);
 
-        var textoValor = FormatHelper.ToDouble(GlobalState.HText, 2);
+        var textHeight = FormatHelper.ToDouble(GlobalState.HText, 2);
 
         using (var tr = db.TransactionManager.StartTransaction())
         {
@@ -47,7 +47,7 @@ public class TextCommands
 
         // Formatted invariantly because a comma decimal separator would split the number into two
         // Lisp tokens.
-        var heightStr = FormatHelper.FormatInvariant(textoValor);
+        var heightStr = FormatHelper.FormatInvariant(textHeight);
 
         // Estilo de texto com fonte TT: usar DTEXT padrão do AutoCAD
         // Depois do ponto: ângulo e texto no prompt nativo

@@ -8,7 +8,7 @@ namespace Padronizando.Helpers {
             "application/vnd.openxmlformats-officedocument.wordprocessingml.document.main+xml";
         private const string RelType =
             "http://schemas.openxmlformats.org/officeDocument/2006/relationships/officeDocument";
-        private const string WNS =
+        private const string WordNamespace =
             "http://schemas.openxmlformats.org/wordprocessingml/2006/main";
 
         public static void ExportMemorial(
@@ -52,7 +52,7 @@ namespace Padronizando.Helpers {
 
             var sb = new StringBuilder();
             sb.Append("<?xml version=\"1.0\" encoding=\"UTF-8\" standalone=\"yes\"?>");
-            sb.Append($"<w:document xmlns:w=\"{WNS}\">");
+            sb.Append($"<w:document xmlns:w=\"{WordNamespace}\">");
             sb.Append("<w:body>");
 
             sb.Append(MakeParagraph("MEMORIAL DESCRITIVO", bold: true, centered: true));
@@ -143,9 +143,9 @@ namespace Padronizando.Helpers {
                 sb.Append(MakeParagraph("DECLARAMOS não existir nenhuma disputa ou discordância sobre os limites comuns existentes entre os citados imóveis.", false, false));
 
                 // Stretch numbering restarts at 1 for each letter.
-                int cn = 1;
+                int numeroTrecho = 1;
                 foreach (var trecho in carta.Trechos) {
-                    sb.Append(MakeParagraph($"Trecho {cn}:", true, false));
+                    sb.Append(MakeParagraph($"Trecho {numeroTrecho}:", true, false));
                     sb.Append(MakeParagraph("O trecho confrontante possui os seguintes elementos técnicos:", false, false));
                     var headers = new string[] { "Vértice", "Para", "Azimute", "Distância", "Coord. Norte (m)", "Coord. Leste (m)" };
                     var rows = new List<string[]>();
@@ -162,7 +162,7 @@ namespace Padronizando.Helpers {
                     });
                     sb.Append(MakeTable(headers, rows));
                     sb.Append(MakeParagraph("", false, false));
-                    cn++;
+                    numeroTrecho++;
                 }
 
                 sb.Append(MakeParagraph("Declara ainda o confrontante que está ciente de que, nos termos do §10 do artigo 213 da Lei de Registros Públicos, sua anuência supre a participação do cônjuge e de eventuais outros condôminos titulares do imóvel limítrofe.", false, false));
