@@ -19,7 +19,6 @@ namespace Padronizando.Commands
             MessageHelper.Prompt("INSERIR ÁREA E PERIMETRO");
             var doc = Application.DocumentManager.MdiActiveDocument;
             var db = doc.Database;
-            var ed = doc.Editor;
 
             // Both scopes wrap the whole command, so any early return still restores CMDECHO and
             // ANGBASE and closes the undo group.

@@ -8,7 +8,6 @@ using Padronizando.Core;
 using Padronizando.Dialogs;
 using Padronizando.Helpers;
 using Padronizando.License;
-using Window = System.Windows.Window;
 
 namespace Padronizando.Commands;
 
@@ -34,7 +33,7 @@ public class KmlCommands
 
         // Dialog
         var dlg = new KmlExportDialog();
-        if (Autodesk.AutoCAD.ApplicationServices.Application.ShowModalWindow(dlg) != true) return;
+        if (Application.ShowModalWindow(dlg) != true) return;
 
         var lineWidth = GlobalState.KmlLineWidth;
         var fuso = dlg.Fuso;

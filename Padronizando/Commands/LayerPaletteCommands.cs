@@ -21,7 +21,6 @@ public class LayerPaletteCommands
         MessageHelper.Prompt("INSERIR PALETA DE LAYERS");
 
         var doc = Application.DocumentManager.MdiActiveDocument;
-        var db = doc.Database;
 
         using var undo = new UndoScope("InserirPaletaLayers");
         using var scope = new SystemVarScope(
@@ -85,7 +84,6 @@ public class LayerPaletteCommands
 
         var doc = Application.DocumentManager.MdiActiveDocument;
         var db = doc.Database;
-        var ed = doc.Editor;
 
         var sel = SelectionHelper.PromptSelectObjects("\nSelecione os objetos para gravar os layers: ");
         if (sel == null || sel.Count == 0) return;

@@ -119,7 +119,7 @@ public class UninstallCommands
             ourPath = ourPath.TrimEnd('\\', '/');
 
             // Preferences is a COM object, so it is reached through dynamic late binding.
-            dynamic prefs = Autodesk.AutoCAD.ApplicationServices.Application.Preferences;
+            dynamic prefs = Application.Preferences;
             dynamic files = prefs.Files;
             string current = files.SupportPath;
 
@@ -141,7 +141,7 @@ public class UninstallCommands
     {
         try
         {
-            dynamic acad = Autodesk.AutoCAD.ApplicationServices.Application.AcadApplication;
+            dynamic acad = Application.AcadApplication;
             string version = acad.Version;
 
             // Build registry path

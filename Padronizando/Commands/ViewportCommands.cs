@@ -7,7 +7,6 @@ using Padronizando.Core;
 using Padronizando.Dialogs;
 using Padronizando.Helpers;
 using Padronizando.License;
-using DbColor = Autodesk.AutoCAD.Colors.Color;
 
 namespace Padronizando.Commands;
 

@@ -73,7 +73,7 @@ namespace Padronizando.Core
                     $"{DateTime.Now:yyyy-MM-dd HH:mm:ss} | v{Version} | {product} | ACADVER {acadver}");
                 // Records which assembly actually executed this Initialize().
                 RegistryConfig.Write("LASTLOADDLL",
-                    System.Reflection.Assembly.GetExecutingAssembly().Location ?? "?");
+                    Assembly.GetExecutingAssembly().Location ?? "?");
             }
             catch { }
         }
