@@ -10,7 +10,7 @@ using Padronizando.License;
 namespace Padronizando.Commands;
 
 /// <summary>
-/// Comando para inserir texto (replica InserirTexto do Macros.cs)
+/// Comando para inserir texto
 /// </summary>
 public class TextCommands
 {

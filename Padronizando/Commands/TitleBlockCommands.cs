@@ -8,7 +8,7 @@ using Padronizando.License;
 namespace Padronizando.Commands;
 
 /// <summary>
-/// Comandos de carimbo/legenda (replica InserirCarimbo do Macros.cs)
+/// Comandos de carimbo/legenda
 /// </summary>
 public class TitleBlockCommands
 {

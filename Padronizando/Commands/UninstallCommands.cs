@@ -8,7 +8,7 @@ using Padronizando.Helpers;
 namespace Padronizando.Commands;
 
 /// <summary>
-/// Comando de remoção (replica RemovePadronizando do Macros.cs)
+/// Comando de remoção
 /// </summary>
 public class UninstallCommands
 {

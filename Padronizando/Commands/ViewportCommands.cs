@@ -11,7 +11,7 @@ using Padronizando.License;
 namespace Padronizando.Commands;
 
 /// <summary>
-/// Comandos de viewports (replica InserirViews/RecView do Macros.cs)
+/// Comandos de viewports
 /// </summary>
 public class ViewportCommands
 {

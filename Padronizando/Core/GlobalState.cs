@@ -11,7 +11,7 @@ namespace Padronizando.Core
         /// <summary>PathPadrao = path of the Support folder.</summary>
         public static string PathPadrao { get; set; }
 
-        /// <summary>IntMalha.</summary>
+        /// <summary>IntMalha: the grid interval typed in the grid dialog.</summary>
         public static string IntMalha { get; set; }
 
         /// <summary>Licenca: 0 = not licensed, 1 = licensed.</summary>
@@ -26,16 +26,16 @@ namespace Padronizando.Core
         /// <summary>HText — text height.</summary>
         public static string HText { get; set; } = "2";
 
-        /// <summary>FlagHText.</summary>
+        /// <summary>FlagHText: the text height follows the scale.</summary>
         public static bool FlagHText { get; set; } = true;
 
-        /// <summary>FlagIntMalha.</summary>
+        /// <summary>FlagIntMalha: the grid interval follows the scale instead of IntMalha.</summary>
         public static bool FlagIntMalha { get; set; } = true;
 
-        /// <summary>NeXy.</summary>
+        /// <summary>NeXy: grid labels, 1 = N / E, 2 = X / Y.</summary>
         public static int NeXy { get; set; } = 1;
 
-        /// <summary>EspacoTalude factor.</summary>
+        /// <summary>EspacoTalude: spacing between slope ticks.</summary>
         public static string EspacoTalude { get; set; } = "1";
 
         /// <summary>Nome da área (área name).</summary>
@@ -44,7 +44,7 @@ namespace Padronizando.Core
         /// <summary>Fuso (coordinate zone).</summary>
         public static int Fuso { get; set; } = 0;
 
-        /// <summary>KmlLineWidth.</summary>
+        /// <summary>KmlLineWidth: line width of the exported KML.</summary>
         public static string KmlLineWidth { get; set; } = "3.0";
 
         /// <summary>Active layer names, refreshed from Support/layers.txt.</summary>
